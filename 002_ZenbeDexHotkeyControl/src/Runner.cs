@@ -53,8 +53,8 @@ namespace ZenbeDex.HotkeyControl
         internal static string showProgress = "";
         public static Image imgProgress = null;
         
-        public static Image imgVol = Image.FromFile(Settings.pathStr + "\\v-meter.png");
-        public static Image imgBri = Image.FromFile(Settings.pathStr + "\\b-meter.png");
+        public static Image imgVol = Image.FromFile(Settings.pathStr + "v-meter.png");
+        public static Image imgBri = Image.FromFile(Settings.pathStr + "b-meter.png");
 
         public static HotkeyPanel hotkeyPanel;
 
