@@ -138,7 +138,7 @@ namespace ZenbeDex.HotkeyControl
             }
 
             //setup the various value add on's
-            if (e.KeyValue == 91 || e.KeyValue == 92)
+            if ((int)e.KeyCode == 91 || (int)e.KeyCode == 92)
             {
                 // When winDown was already set, the prefix came from the line above, so it is not
                 // added twice.
@@ -161,10 +161,10 @@ namespace ZenbeDex.HotkeyControl
                 hotkeyStr += "Alt + ";
             }
 
-            //assign to variable
-            if ((e.KeyValue != 91) && (e.KeyValue != 92) && (e.KeyValue != 18) && (e.KeyValue != 16) && (e.KeyValue != 17))
+            //assign to variable (KeyCode, as Mono's KeyValue also carries the modifier bits)
+            if (((int)e.KeyCode != 91) && ((int)e.KeyCode != 92) && ((int)e.KeyCode != 18) && ((int)e.KeyCode != 16) && ((int)e.KeyCode != 17))
             {
-                hotkeyStr += e.KeyCode + " (" + e.KeyValue + ")";
+                hotkeyStr += e.KeyCode + " (" + (int)e.KeyCode + ")";
             }
 
             //prevent control from processing keypress
@@ -180,14 +180,14 @@ namespace ZenbeDex.HotkeyControl
         /// </summary>
         private void THotkey_KeyUp(object sender, KeyEventArgs e) 
         {
-            if (e.KeyValue == 91 || e.KeyValue == 92)
+            if ((int)e.KeyCode == 91 || (int)e.KeyCode == 92)
             {
                 winDown = false;
             }
 
             // Apps, Sleep, the browser, volume, media and launch keys (166-183) and the codes from
             // Attn to OemClear (246-254) are captured here on key up instead.
-            if (e.KeyValue == 93 || e.KeyValue == 95 || (e.KeyValue >= 166 && e.KeyValue <= 183) || (e.KeyValue >= 246 && e.KeyValue <= 254))
+            if ((int)e.KeyCode == 93 || (int)e.KeyCode == 95 || ((int)e.KeyCode >= 166 && (int)e.KeyCode <= 183) || ((int)e.KeyCode >= 246 && (int)e.KeyCode <= 254))
             {
                 hotkeyStr = "";
 
@@ -210,7 +210,7 @@ namespace ZenbeDex.HotkeyControl
                 }
 
                 //assign to variable
-                hotkeyStr += e.KeyCode + " (" + e.KeyValue + ")";
+                hotkeyStr += e.KeyCode + " (" + (int)e.KeyCode + ")";
 
                 //NOTE: we do not prevent the key from being processed as we want the function to work.
             }

@@ -185,6 +185,7 @@ namespace ZenbeDex.HotkeyControl
             disposed = false;
             dontExit = false;
             PluginHelper.CallHotkey += new PluginHelper.CallHandler(CallHotkey);
+            PluginHelper.RetrieveInformation += new PluginHelper.InfoHandler(RetrieveInformation);
             }
 
 
@@ -534,10 +535,26 @@ namespace ZenbeDex.HotkeyControl
             }
 
 
+        /// <summary>
+        /// Answers PluginHelper.GetInformation: the key combination of the hotkey of that name,
+        /// matched as CallHotkey matches names, or null.
+        /// </summary>
+        private object RetrieveInformation(string name)
+            {
+            foreach (HotkeyStruct h in Settings.hotkeyAL)
+                {
+                if (h.name.ToUpperInvariant() == name.ToUpperInvariant())
+                    return h.hotkey.Split(new string[] { " (" }, StringSplitOptions.None)[0];
+                }
+            return null;
+            }
+
+
         private void Runner_FormClosing(object sender, FormClosingEventArgs e)
             {            
             //Unregister the events
             PluginHelper.CallHotkey -= CallHotkey;
+            PluginHelper.RetrieveInformation -= RetrieveInformation;
             // Removing this handler first keeps a second Close from repeating the cleanup.
             FormClosing -= Runner_FormClosing;
 

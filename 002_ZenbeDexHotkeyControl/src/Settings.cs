@@ -16,7 +16,7 @@ namespace ZenbeDex.HotkeyControl
         /// <summary>
         /// The program folder, ending with the path separator.
         /// </summary>
-        internal static string pathStr = AppDomain.CurrentDomain.BaseDirectory;
+        internal static string pathStr = AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
 
         internal static ArrayList hotkeyAL = new ArrayList();
         internal static ArrayList pluginAL = new ArrayList();
