@@ -1,6 +1,7 @@
 #!/usr/bin/env bash
 # Starts Hotkeycontrol under Mono on the X display :42. When that display is not running yet, it
-# brings up Xvfb there with trayer as the system tray first. Arguments go to the program.
+# brings up Xvfb there with trayer as the system tray (at the top, clear of the hotkey panel) first.
+# Arguments go to the program.
 here=$(cd "$(dirname "$0")" && pwd)
 exe="$here/002_ZenbeDexHotkeyControl/bin/Debug/net48/Hotkeycontrol.exe"
 export DISPLAY=:42
@@ -8,7 +9,7 @@ export DISPLAY=:42
 if ! xdotool getdisplaygeometry >/dev/null 2>&1; then
     Xvfb "$DISPLAY" -screen 0 1280x800x24 >/dev/null 2>&1 &
     for i in $(seq 50); do xdotool getdisplaygeometry >/dev/null 2>&1 && break; sleep 0.1; done
-    trayer --edge bottom --align right --widthtype request --height 24 --SetDockType true >/dev/null 2>&1 &
+    trayer --edge top --align right --widthtype request --height 24 --SetDockType true >/dev/null 2>&1 &
     sleep 1
 fi
 MONO_IOMAP=all exec mono "$exe" "$@"

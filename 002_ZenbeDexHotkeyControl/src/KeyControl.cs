@@ -465,6 +465,8 @@ namespace ZenbeDex.HotkeyControl
             // THotkey
             // 
             THotkey.BackColor = SystemColors.Window;
+            // Mono gives a text box its own edit menu, which would stand before this one.
+            THotkey.ContextMenu = null;
             THotkey.ContextMenuStrip = contextMenuStrip2;
             THotkey.Location = new Point(106, 3);
             THotkey.Name = "THotkey";

@@ -357,9 +357,12 @@ namespace ZenbeDex.HotkeyControl
                 }
             
             // A hotkey queued by name runs on this tick, and the key scan is skipped until the
-            // next one.
+            // next one. One queued by a running action waits out that action's 200 ms window,
+            // which would otherwise swallow it.
             if (hotkeyToExecute != -1)
                 {
+                if (DateTime.Now < executed.AddMilliseconds(200))
+                    return;
                 ExecuteHotkey(hotkeyToExecute);
                 hotkeyToExecute = -1;
                 return;

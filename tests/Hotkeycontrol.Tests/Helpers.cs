@@ -1,9 +1,11 @@
 using System;
 using System.Diagnostics;
+using System.IO;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using Xunit;
+using ZenbeDex.HotkeyControl;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
@@ -48,11 +50,22 @@ namespace Hotkeycontrol.Tests
         }
 
         /// <summary>
-        /// Calls a private event handler as its control would.
+        /// Calls a private method, such as an event handler as its control would.
         /// </summary>
-        internal static void Raise(object target, string handler, EventArgs e)
+        internal static object Call(object target, string method, params object[] args)
         {
-            target.GetType().GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(target, new object[] { null, e });
+            return target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(target, args);
+        }
+
+        /// <summary>
+        /// Puts the example plugin into the plugins folder; returns the folder.
+        /// </summary>
+        internal static string InstallExamplePlugin()
+        {
+            string plugins = Path.Combine(Settings.pathStr, "plugins");
+            Directory.CreateDirectory(plugins);
+            File.Copy(Path.Combine(Settings.pathStr, "HotkeyLink.dll"), Path.Combine(plugins, "HotkeyLink.dll"), true);
+            return plugins;
         }
     }
 }

@@ -28,23 +28,28 @@ namespace Hotkeycontrol.Tests
         }
 
         [Fact]
-        public void RunnerAnswersPluginsAndQueuesTheirHotkeysByName()
+        public void PluginKeyRunsTheHotkeyItNamesOnALaterTick()
         {
+            string plugins = Helpers.InstallExamplePlugin();
             Settings.Load();
+            Settings.pluginAL.Add(new PluginStruct { plugin = "HotkeyLink", param = new string[0] });
+            Settings.hotkeyAL[Slot("Plugin 1")] = new HotkeyStruct { name = "Plugin 1", hotkey = "F8 (119)", plugin = "HotkeyLink", config = new[] { "Volume up" } };
             Runner runner = new Runner();
             try
             {
                 Assert.Equal("Ctrl + Alt + Up", PluginHelper.GetInformation("VOLUME UP"));
                 Assert.Null(PluginHelper.GetInformation("No such hotkey"));
 
-                HotkeyLink link = new HotkeyLink();
-                Assert.Equal("Play/Pause (Ctrl + Alt + P)", link.Display(new[] { "Play/Pause" }));
-                link.Run(new[] { "Play/Pause" });
-                Assert.Equal(Slot("Play/Pause"), runner.hotkeyToExecute);
+                Runner.imgProgress = null;
+                System.Threading.Thread.Sleep(250);
+                Helpers.Call(runner, "ExecuteHotkey", Slot("Plugin 1"));
+                Assert.Equal(Slot("Volume up"), runner.hotkeyToExecute);
+                Assert.True(Helpers.PumpUntil(() => Runner.imgProgress == Runner.imgVol));
             }
             finally
             {
                 runner.Close();
+                Directory.Delete(plugins, true);
             }
             Assert.Throws<NullReferenceException>(() => PluginHelper.GetInformation("Volume up"));
         }
@@ -74,12 +79,12 @@ namespace Hotkeycontrol.Tests
             Settings.Load();
             KeyControl kc = new KeyControl(Settings.hotkeyAL[Slot("Macro 1")]);
 
-            Helpers.Raise(kc, "THotkey_KeyDown", new KeyEventArgs(Keys.K | Keys.Control | Keys.Alt));
+            Helpers.Call(kc, "THotkey_KeyDown", null, new KeyEventArgs(Keys.K | Keys.Control | Keys.Alt));
             Assert.Equal("Ctrl + Alt + K (75)", kc.hotkeyStr);
             Assert.Equal("Ctrl + Alt + K", kc.THotkey.Text);
 
-            Helpers.Raise(kc, "THotkey_KeyDown", new KeyEventArgs(Keys.ControlKey | Keys.Control));
-            Helpers.Raise(kc, "THotkey_KeyUp", new KeyEventArgs(Keys.ControlKey));
+            Helpers.Call(kc, "THotkey_KeyDown", null, new KeyEventArgs(Keys.ControlKey | Keys.Control));
+            Helpers.Call(kc, "THotkey_KeyUp", null, new KeyEventArgs(Keys.ControlKey));
             Assert.Equal("- None -", kc.hotkeyStr);
             Assert.Equal("Macro 1", kc.GetData().name);
             kc.Dispose();
@@ -89,9 +94,7 @@ namespace Hotkeycontrol.Tests
         public void ConfigureRestoresPluginSlotsAndSaveDropsPluginsWithoutDll()
         {
             string backup = File.ReadAllText(Settings.FileName);
-            string plugins = Path.Combine(Settings.pathStr, "plugins");
-            Directory.CreateDirectory(plugins);
-            File.Copy(Path.Combine(Settings.pathStr, "HotkeyLink.dll"), Path.Combine(plugins, "HotkeyLink.dll"), true);
+            string plugins = Helpers.InstallExamplePlugin();
             try
             {
                 Settings.Load();
@@ -108,7 +111,7 @@ namespace Hotkeycontrol.Tests
                 Assert.Equal("HotkeyLink", rows[Slot("Plugin 2")].ListPlugin.SelectedItem);
                 Assert.Equal(new[] { "Macro 1" }, rows[Slot("Plugin 2")].TConfig.Lines);
 
-                Helpers.Raise(cfg, "BtnSave_Click", EventArgs.Empty);
+                Helpers.Call(cfg, "BtnSave_Click", null, EventArgs.Empty);
                 cfg.Dispose();
                 Configure.configFrm = null;
 
@@ -141,7 +144,7 @@ namespace Hotkeycontrol.Tests
         {
             Splash splash = new Splash(true);
             Assert.Contains(splash.Controls.Cast<Control>(), c => c.Text == "Evaluation version");
-            Helpers.Raise(splash, "BtnQuit_Click", EventArgs.Empty);
+            Helpers.Call(splash, "BtnQuit_Click", null, EventArgs.Empty);
             Assert.Equal(DialogResult.No, splash.DialogResult);
             splash.Dispose();
         }
