@@ -12,4 +12,7 @@ if ! xdotool getdisplaygeometry >/dev/null 2>&1; then
     trayer --edge top --align right --widthtype request --height 24 --SetDockType true >/dev/null 2>&1 &
     sleep 1
 fi
+# Mono's machine registry gets the stand-in for Adobe Reader that opens the manual.
+acro="/etc/mono/registry/LocalMachine/software/microsoft/windows/currentversion/app paths/acrord32.exe"
+[ -f "$acro/values.xml" ] || { mkdir -p "$acro" && printf '<values>\n<value name="" type="string">%s</value>\n</values>\n' "$here/stubs/AcroRd32" > "$acro/values.xml"; }
 MONO_IOMAP=all exec mono "$exe" "$@"
