@@ -595,6 +595,10 @@ namespace ZenbeDex.HotkeyControl
                 fs.Close();
                 }
 
+            // Hidden here, as Mono's NotifyIcon otherwise stays in the tray until its finalizer,
+            // which can hang the exit.
+            notifyIcon1.Visible = false;
+
             // Set last; the tick and ExecuteHotkey check it to stop touching the form after
             // closing.
             disposed = true;
