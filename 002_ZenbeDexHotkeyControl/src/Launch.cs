@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
+using Microsoft.Win32;
 
 namespace ZenbeDex.HotkeyControl
 {
@@ -48,11 +49,12 @@ namespace ZenbeDex.HotkeyControl
             }
 
             string command = strParam.Length > 0 ? strParam[0] : "ShowWindow";
-            object window = Settings.registryUser.GetValue("Window");
+            RegistryKey key = Settings.registryUser;
+            object window = key.GetValue("Window");
             if (window != null)
             {
-                Settings.registryUser.SetValue("Hotkey", command);
-                Settings.registryUser.Flush();
+                key.SetValue("Hotkey", command);
+                key.Flush();
                 // The post fails for a window left behind by an instance that ended abruptly.
                 if (PostMessage(new IntPtr((int)window), 0x209, IntPtr.Zero, IntPtr.Zero))
                     return;
