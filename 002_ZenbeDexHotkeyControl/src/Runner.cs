@@ -412,19 +412,20 @@ namespace ZenbeDex.HotkeyControl
             // The timer is stopped while the plugin runs, so a plugin that pumps messages cannot
             // re-enter the tick and start another action.
             KeyTimer.Stop();        
-            if (hotkeyPanel.Visible)
-                hotkeyPanel.Hide();
-            
-            notifyIcon1.Text = "Hotkeycontrol - Executing action";
-            notifyIcon1.Icon = Resources.Hotkeycontrol1;
-            
-            hs = (HotkeyStruct)Settings.hotkeyAL[i];
-            // Display is called before Run, so the overlay text appears before the action starts;
-            // an empty result shows no text.
-            DisplayOn(((IHCtrl)pluginHt[hs.plugin]).Display(hs.config));
-            
             try
                 {
+                if (hotkeyPanel.Visible)
+                    hotkeyPanel.Hide();
+
+                notifyIcon1.Text = "Hotkeycontrol - Executing action";
+                notifyIcon1.Icon = Resources.Hotkeycontrol1;
+
+                hs = (HotkeyStruct)Settings.hotkeyAL[i];
+                // Display is called before Run, so the overlay text appears before the action
+                // starts; an empty result shows no text. A plugin that did not load, or whose
+                // Display throws, is reported as Run's errors are.
+                DisplayOn(((IHCtrl)pluginHt[hs.plugin]).Display(hs.config));
+
                 ((IHCtrl)pluginHt[hs.plugin]).Run(hs.config);                
                 }
             catch (Exception ex)

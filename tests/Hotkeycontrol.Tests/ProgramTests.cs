@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 using ZenbeDex.HotkeyControl;
@@ -34,6 +35,7 @@ namespace Hotkeycontrol.Tests
             Settings.Load();
             Settings.pluginAL.Add(new PluginStruct { plugin = "HotkeyLink", param = new string[0] });
             Settings.hotkeyAL[Slot("Plugin 1")] = new HotkeyStruct { name = "Plugin 1", hotkey = "F8 (119)", plugin = "HotkeyLink", config = new[] { "Volume up" } };
+            Settings.hotkeyAL[Slot("Plugin 2")] = new HotkeyStruct { name = "Plugin 2", hotkey = "F9 (120)", plugin = "HotkeyLink", config = new string[0] };
             Runner runner = new Runner();
             try
             {
@@ -45,6 +47,16 @@ namespace Hotkeycontrol.Tests
                 Helpers.Call(runner, "ExecuteHotkey", Slot("Plugin 1"));
                 Assert.Equal(Slot("Volume up"), runner.hotkeyToExecute);
                 Assert.True(Helpers.PumpUntil(() => Runner.imgProgress == Runner.imgVol));
+
+                // A plugin whose Display throws (HotkeyLink not yet configured) is reported, and
+                // the keys are watched again once the message is closed.
+                Timer closeMessage = new Timer { Interval = 100 };
+                closeMessage.Tick += (s, e) => { foreach (Form f in Application.OpenForms.Cast<Form>().Where(form => form.Modal).ToArray()) f.Close(); };
+                closeMessage.Start();
+                System.Threading.Thread.Sleep(250);
+                Assert.True((bool)Helpers.Call(runner, "ExecuteHotkey", Slot("Plugin 2")));
+                closeMessage.Dispose();
+                Assert.True(((Timer)typeof(Runner).GetField("KeyTimer", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(runner)).Enabled);
             }
             finally
             {
