@@ -476,7 +476,7 @@ namespace ZenbeDex.HotkeyControl
                 // image.
                 this.Height = imgProgress.Height / 15;
                 this.Width = imgProgress.Width;
-                this.Top = SystemInformation.WorkingArea.Bottom - SystemInformation.WorkingArea.Top - this.Height;
+                this.Top = SystemInformation.WorkingArea.Bottom - this.Height;
                 this.Left = (SystemInformation.WorkingArea.Left + SystemInformation.WorkingArea.Right - this.Width) / 2;
                 Application.DoEvents();
 
@@ -486,7 +486,8 @@ namespace ZenbeDex.HotkeyControl
 
                 if (showProgress != "")
                     {
-                    newBitmap = new Bitmap(imgProgress).Clone(new RectangleF(0, Convert.ToInt64(Convert.ToInt64(showProgress) * imgProgress.Height / 15), imgProgress.Width, imgProgress.Height / 15), imgProgress.PixelFormat);
+                    using (Bitmap strip = new Bitmap(imgProgress))
+                        newBitmap = strip.Clone(new RectangleF(0, Convert.ToInt64(Convert.ToInt64(showProgress) * imgProgress.Height / 15), imgProgress.Width, imgProgress.Height / 15), imgProgress.PixelFormat);
                     SetBits(newBitmap);
                     }
                 // Cleared so the tick does not redraw the same frame again.
@@ -495,7 +496,7 @@ namespace ZenbeDex.HotkeyControl
 
             // Bottom-centres the overlay in the working area. Example: a working area from 0 to
             // 1040 high and 1920 wide with a 200×100 form gives Top 940 and Left 860.
-            this.Top = SystemInformation.WorkingArea.Bottom - SystemInformation.WorkingArea.Top - this.Height;
+            this.Top = SystemInformation.WorkingArea.Bottom - this.Height;
             this.Left = (SystemInformation.WorkingArea.Left + SystemInformation.WorkingArea.Right - this.Width) / 2;
             Application.DoEvents(); 
             }
@@ -847,12 +848,15 @@ namespace ZenbeDex.HotkeyControl
         private Bitmap CreateBitmapFromText()
             {
             Bitmap outgoing = new Bitmap(this.Width, this.Height);
-            Graphics g = Graphics.FromImage(outgoing);
-            g.SmoothingMode = SmoothingMode.HighQuality;
-            g.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAlias;
+            using (Graphics g = Graphics.FromImage(outgoing))
+            using (SolidBrush brush = new SolidBrush(Color.Black))
+                {
+                g.SmoothingMode = SmoothingMode.HighQuality;
+                g.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAlias;
 
-            g.DrawString(label1.Text, label1.Font, new SolidBrush(Color.Black), 0, 0, StringFormat.GenericDefault);
-            g.Flush();
+                g.DrawString(label1.Text, label1.Font, brush, 0, 0, StringFormat.GenericDefault);
+                g.Flush();
+                }
 
             return outgoing;
             }

@@ -42,8 +42,9 @@ namespace ZenbeDex.HotkeyControl
             steps = GetBrightnessLevels();
             int index = Array.IndexOf(steps, GetBrightness());
             // Scales the position in the level table to 0–14, e.g. index 5 of 11 levels gives
-            // 5*14/10 = 7. A table with one level divides by zero, and a current value missing
-            // from the table gives index -1 and a negative result.
+            // 5*14/10 = 7. A table of one level, or a current value missing from the table, shows
+            // nothing.
+            if (index == -1 || steps.Length < 2) return;
             Runner.showProgress = Convert.ToString((index * 14) / (steps.Length - 1));
             Runner.imgProgress = Runner.imgBri;
         }
