@@ -3,7 +3,7 @@
 # brings up Xvfb there with trayer as the system tray (at the top, clear of the hotkey panel) first.
 # Arguments go to the program.
 here=$(cd "$(dirname "$0")" && pwd)
-exe="$here/002_ZenbeDexHotkeyControl/bin/Debug/net48/Hotkeycontrol.exe"
+exe="$here/Hotkeycontrol/bin/Debug/net48/Hotkeycontrol.exe"
 export DISPLAY=:42
 [ -f "$exe" ] || dotnet build "$here/Hotkeycontrol.slnx" >&2 || exit 1
 if ! xdotool getdisplaygeometry >/dev/null 2>&1; then
