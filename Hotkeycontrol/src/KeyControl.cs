@@ -43,7 +43,7 @@ namespace ZenbeDex.HotkeyControl
             // The stored hotkey keeps its key code; only the display drops it.
             hotkeyStr = ((HotkeyStruct)hs).hotkey;
    
-            THotkey.Text = hotkeyStr.Split(new string[] { " (" }, StringSplitOptions.None)[0].ToString();
+            THotkey.Text = hotkeyStr.Split(new string[] { " (" }, StringSplitOptions.None)[0];
                 
             TConfig.Lines =((HotkeyStruct)hs).config;
 
@@ -138,7 +138,7 @@ namespace ZenbeDex.HotkeyControl
             }
 
             //setup the various value add on's
-            if ((int)e.KeyCode == 91 || (int)e.KeyCode == 92)
+            if (e.KeyCode == Keys.LWin || e.KeyCode == Keys.RWin)
             {
                 // When winDown was already set, the prefix came from the line above, so it is not
                 // added twice.
@@ -162,7 +162,7 @@ namespace ZenbeDex.HotkeyControl
             }
 
             //assign to variable (KeyCode, as Mono's KeyValue also carries the modifier bits)
-            if (((int)e.KeyCode != 91) && ((int)e.KeyCode != 92) && ((int)e.KeyCode != 18) && ((int)e.KeyCode != 16) && ((int)e.KeyCode != 17))
+            if (e.KeyCode != Keys.LWin && e.KeyCode != Keys.RWin && e.KeyCode != Keys.Menu && e.KeyCode != Keys.ShiftKey && e.KeyCode != Keys.ControlKey)
             {
                 hotkeyStr += e.KeyCode + " (" + (int)e.KeyCode + ")";
             }
@@ -171,7 +171,7 @@ namespace ZenbeDex.HotkeyControl
             e.SuppressKeyPress = true;
 
             //push result to display
-            THotkey.Text = hotkeyStr.Split(new string[] { " (" }, StringSplitOptions.None)[0].ToString();
+            THotkey.Text = hotkeyStr.Split(new string[] { " (" }, StringSplitOptions.None)[0];
 
         }//Down
 
@@ -180,14 +180,14 @@ namespace ZenbeDex.HotkeyControl
         /// </summary>
         private void THotkey_KeyUp(object sender, KeyEventArgs e) 
         {
-            if ((int)e.KeyCode == 91 || (int)e.KeyCode == 92)
+            if (e.KeyCode == Keys.LWin || e.KeyCode == Keys.RWin)
             {
                 winDown = false;
             }
 
-            // Apps, Sleep, the browser, volume, media and launch keys (166-183) and the codes from
-            // Attn to OemClear (246-254) are captured here on key up instead.
-            if ((int)e.KeyCode == 93 || (int)e.KeyCode == 95 || ((int)e.KeyCode >= 166 && (int)e.KeyCode <= 183) || ((int)e.KeyCode >= 246 && (int)e.KeyCode <= 254))
+            // Apps, Sleep, the browser, volume, media and launch keys and the codes from Attn to
+            // OemClear are captured here on key up instead.
+            if (e.KeyCode == Keys.Apps || e.KeyCode == Keys.Sleep || (e.KeyCode >= Keys.BrowserBack && e.KeyCode <= Keys.LaunchApplication2) || (e.KeyCode >= Keys.Attn && e.KeyCode <= Keys.OemClear))
             {
                 hotkeyStr = "";
 
@@ -221,7 +221,7 @@ namespace ZenbeDex.HotkeyControl
             }
 
             //push result to display
-            THotkey.Text = hotkeyStr.Split(new string[] { " (" }, StringSplitOptions.None)[0].ToString();
+            THotkey.Text = hotkeyStr.Split(new string[] { " (" }, StringSplitOptions.None)[0];
 
         }//Up
 
@@ -234,7 +234,7 @@ namespace ZenbeDex.HotkeyControl
             {
                 hotkeyStr = "- None -";
             }
-            THotkey.Text = hotkeyStr.Split(new string[] { " (" }, StringSplitOptions.None)[0].ToString();
+            THotkey.Text = hotkeyStr.Split(new string[] { " (" }, StringSplitOptions.None)[0];
             // The Win key may be released after focus has moved on, so the flag is reset here.
             winDown = false;
 
@@ -383,7 +383,7 @@ namespace ZenbeDex.HotkeyControl
                         }
                     }
                     hotkeyStr += ka.THotkey.Text;
-                    THotkey.Text = hotkeyStr.Split(new[] { " (" }, StringSplitOptions.None)[0].ToString();
+                    THotkey.Text = hotkeyStr.Split(new[] { " (" }, StringSplitOptions.None)[0];
                 }
                 ka.Dispose();
             }
