@@ -22,7 +22,7 @@ namespace ZenbeDex.HotkeyControl
         {
         internal static Hashtable pluginHt = new Hashtable();
         
-        private string tempStr;
+        private string hotkeyStr;
         private PluginStruct ps;
         private HotkeyStruct hs;
         private string iconStr;
@@ -293,7 +293,7 @@ namespace ZenbeDex.HotkeyControl
                 {      
                 for (int i = 0; i < Settings.hotkeyAL.Count; ++i)
                     {
-                    tempStr = ((HotkeyStruct)Settings.hotkeyAL[i]).hotkey;
+                    hotkeyStr = ((HotkeyStruct)Settings.hotkeyAL[i]).hotkey;
                     
                     keysArr[i, 0] = 0;
                     keysArr[i, 1] = 0;
@@ -303,20 +303,20 @@ namespace ZenbeDex.HotkeyControl
                     
                     // Slots whose plugin did not load, or whose text has no "(n)" key code, keep
                     // an all-zero row and are never registered.
-                    if (Regex.IsMatch(tempStr, @"\((\d+)\)") && pluginHt.Contains(((HotkeyStruct)Settings.hotkeyAL[i]).plugin))
+                    if (Regex.IsMatch(hotkeyStr, @"\((\d+)\)") && pluginHt.Contains(((HotkeyStruct)Settings.hotkeyAL[i]).plugin))
                         {
                         // Example: "Ctrl + Alt + K (75)" gives the row {0,1,1,0,75} and modifiers
                         // 2+1 = 3. A number above 255 makes Convert.ToByte throw, which aborts
                         // startup through the catch below.
-                        keysArr[i, 4] = Convert.ToByte(Regex.Match(tempStr, @"\((\d+)\)").Groups[1].Value);
+                        keysArr[i, 4] = Convert.ToByte(Regex.Match(hotkeyStr, @"\((\d+)\)").Groups[1].Value);
 
-                        if (tempStr.Contains("Win +"))
+                        if (hotkeyStr.Contains("Win +"))
                             keysArr[i, 0] = 1;
-                        if (tempStr.Contains("Ctrl +"))
+                        if (hotkeyStr.Contains("Ctrl +"))
                             keysArr[i, 1] = 1;
-                        if (tempStr.Contains("Alt +"))
+                        if (hotkeyStr.Contains("Alt +"))
                             keysArr[i, 2] = 1;
-                        if (tempStr.Contains("Shift +"))
+                        if (hotkeyStr.Contains("Shift +"))
                             keysArr[i, 3] = 1;
 
                         // The id is 4000 plus the slot index; WndProc subtracts 4000 to find the
@@ -524,19 +524,19 @@ namespace ZenbeDex.HotkeyControl
         /// Names are matched without regard to case and the first match wins. The action is only
         /// queued, so it runs on the next timer tick.
         /// </summary>
-        private void CallHotkey(string sender)
+        private void CallHotkey(string hotkeyName)
             {
             for (int i = 0; i < Settings.hotkeyAL.Count; ++i)
                 {                
                 hs = (HotkeyStruct)Settings.hotkeyAL[i];
-                if (hs.name.ToUpperInvariant() == sender.ToString().ToUpperInvariant())
+                if (hs.name.ToUpperInvariant() == hotkeyName.ToUpperInvariant())
                     {
                     hotkeyToExecute = i;
                     return;
                     }                
                 }
 
-            MessageBox.Show(this, "Could not find the feature:" + sender + "\nPlease check whether this hotkey feature is present in the configuration window.", "Hotkeycontrol error", MessageBoxButtons.OK, MessageBoxIcon.Warning);                
+            MessageBox.Show(this, "Could not find the feature:" + hotkeyName + "\nPlease check whether this hotkey feature is present in the configuration window.", "Hotkeycontrol error", MessageBoxButtons.OK, MessageBoxIcon.Warning);                
             }
 
 
@@ -739,7 +739,7 @@ namespace ZenbeDex.HotkeyControl
             // "Hotkey" registry value. "ShowWindow" (exact case) opens configuration, "unload"
             // (any case) quits, and anything else is taken as a hotkey name. The value is deleted
             // once handled.
-            if ((int)m.Msg == 0x209)
+            if (m.Msg == 0x209)
                 {
                 if (((string)Settings.registryUser.GetValue("Hotkey")) != "ShowWindow")
                     {
@@ -821,7 +821,7 @@ namespace ZenbeDex.HotkeyControl
                 oldBits = Win32.SelectObject(memDc, hBitmap);
 
                 blendFunc.BlendOp = Win32.AC_SRC_OVER;
-                blendFunc.SourceConstantAlpha = (byte)255;
+                blendFunc.SourceConstantAlpha = 255;
                 blendFunc.AlphaFormat = Win32.AC_SRC_ALPHA;
                 blendFunc.BlendFlags = 0;
 
